@@ -392,7 +392,7 @@ namespace BriviLix
 							alternate = basePath + ".c";
 						else
 						{
-							int slash = basePath.LastIndexOf('\\');
+							int slash = basePath.LastIndexOf(Path.DirectorySeparatorChar);
 							if (slash > 0)
 							{
 								string projectBase = basePath.Substring(0, slash + 1);

@@ -32,7 +32,7 @@ namespace BriviLix
         /// </summary>
         public static WordWrapper GetWordWrapper()
         {
-            string strNSPace = "DalvizoUtils2";
+            string strNSPace = "BriviLix";
             string strDLLPath = "";
             string strClassName = "";
             RegistryKey regKey;

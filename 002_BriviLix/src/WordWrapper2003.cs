@@ -112,28 +112,28 @@ namespace BriviLix
                                                                                                hWnd);
                             switch (frmresult)
                             {
-                                case SpellCheckerForm.replaceResult.rrCancel:
+                                case SpellCheckerForm.replaceResult.Ignore:
                                     // Do Nothing
                                     break;
 
-                                case SpellCheckerForm.replaceResult.rrIgnore:
+                                case SpellCheckerForm.replaceResult.IgnoreAll:
                                     m_Spelling_IgnoreWords.Add(word.ToLower());     // OK
                                     break;
 
-                                case SpellCheckerForm.replaceResult.rrReplace:
+                                case SpellCheckerForm.replaceResult.Replace:
                                     Output.OutputString(OutputTag + " Replace '" + word + "' with '" + ReplaceLine + "'\n");
                                     // A single replacement is not remembered, so the same word
                                     // will be offered again next time.
                                     return ReplaceLine;
 
-                                case SpellCheckerForm.replaceResult.rrReplaceAll:
+                                case SpellCheckerForm.replaceResult.ReplaceAll:
                                     // Remembered so later occurrences are replaced without showing
                                     // the dialog again.
                                     m_Spelling_ReplaceAllList.Add(word.ToLower(), ReplaceLine);
                                     Output.OutputString(OutputTag + " Replace '" + word + "' with '" + ReplaceLine + "'\n");
                                     return ReplaceLine;
 
-                                case SpellCheckerForm.replaceResult.rrAddToDictionary:
+                                case SpellCheckerForm.replaceResult.Add:
                                     // Appended in Unicode so the line matches the encoding of the
                                     // dictionary file.
                                     using (StreamWriter sw = new StreamWriter(m_Dictionary.Path + "\\" + m_Dictionary.Name, true, System.Text.Encoding.Unicode))  // True = Append
@@ -147,7 +147,7 @@ namespace BriviLix
                                     Output.OutputString("Add '" + word + "' to custom dictionary...\n");
                                     return ReplaceLine;
 
-                                case SpellCheckerForm.replaceResult.rrQuit: 
+                                case SpellCheckerForm.replaceResult.Stop: 
                                     // Null tells the caller to stop checking; every other path
                                     // returns a string.
                                     return null;
