@@ -10,9 +10,10 @@ namespace BriviLix
     {
         /// <summary>
         /// Keywords count only as whole tokens. "endif;" yields "endif", but "endifx" matches
-        /// nothing.
+        /// nothing. Braces are not delimiters, so that a "{" or "}" standing apart is a token
+        /// that the brace lists can match.
         /// </summary>
-        char[] m_pszTokens = {' ', '\t', '-', '+', '/', '*', '(', ')', '[', ']', '<', '>', '=', '&', '|', '^', '%', '~', ',', ':', ';', '.', '!', '&', '#', '{', '}' };
+        char[] m_pszTokens = {' ', '\t', '-', '+', '/', '*', '(', ')', '[', ']', '<', '>', '=', '&', '|', '^', '%', '~', ',', ':', ';', '.', '!', '&', '#' };
         string[] m_pszCAMELIndents = { "if", "for", "do", "while", "using", "{" };
         string[] m_pszCAMELUnindents = { "endif", "endfor", "until", "endwhile", "endusing", "}" };
 
