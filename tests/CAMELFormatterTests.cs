@@ -11,7 +11,7 @@ namespace BriviLix.Tests
             string path = Path.GetTempFileName();
             File.WriteAllText(path + ".bak", "an older backup");
             File.WriteAllText(path, text);
-            Assert.True(new CAMELFormatter().FormatCAMELFile(path, new OutputWindowPane("test")));
+            Assert.True(new CAMELFormatter().FormatCAMELFile(path, new OutputWindowPane()));
             Assert.Equal(text, File.ReadAllText(path + ".bak"));
             string formatted = File.ReadAllText(path).Replace("\r\n", "\n");
             File.Delete(path);

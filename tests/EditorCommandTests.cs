@@ -107,8 +107,7 @@ namespace BriviLix.Tests
             {
                 string path = host.Open("f.cml", "algorithm\nif a\nb = 1;\nendif\n").FullName;
                 host.Run("FormatCML");
-                for (int i = 0; i < 200 && host.Dte.ActiveDocument == null; i++)
-                    System.Threading.Thread.Sleep(50);
+                Host.WaitFor(() => host.Dte.ActiveDocument != null);
                 Assert.Equal(path, host.Dte.ActiveDocument.FullName);
                 Assert.Equal("algorithm\n\tif a\n\t\tb = 1;\n\tendif\n", File.ReadAllText(path).Replace("\r\n", "\n"));
                 Assert.Equal("algorithm\nif a\nb = 1;\nendif\n", File.ReadAllText(path + ".bak"));
@@ -160,8 +159,7 @@ namespace BriviLix.Tests
                     host.Open("a.txt", "");
                     host.Run("OpenContainingFolder");
                     string asked = Path.Combine(bin, "asked");
-                    for (int i = 0; i < 200 && !File.Exists(asked); i++)
-                        System.Threading.Thread.Sleep(50);
+                    Host.WaitFor(() => File.Exists(asked));
                     Assert.Equal(host.Folder + "\n", File.ReadAllText(asked));
                 }
                 finally

@@ -97,6 +97,13 @@ namespace BriviLix.Tests
             }
         }
 
+        /// <summary>Waits up to ten seconds for work that another thread or process does.</summary>
+        public static void WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++)
+                System.Threading.Thread.Sleep(50);
+        }
+
         public static Action<Form> Press(string button, string text = null)
         {
             return form =>

@@ -28,8 +28,6 @@ namespace Microsoft.VisualStudio.CommandBars
 {
     public class CommandBar
     {
-        public CommandBar(string name) { Name = name; }
-        public string Name { get; private set; }
         public readonly List<EnvDTE.Command> Controls = new List<EnvDTE.Command>();
     }
 
@@ -43,7 +41,7 @@ namespace Microsoft.VisualStudio.CommandBars
             {
                 string name = (string)Index;
                 if (!m_Bars.ContainsKey(name))
-                    m_Bars[name] = new CommandBar(name);
+                    m_Bars[name] = new CommandBar();
                 return m_Bars[name];
             }
         }
@@ -127,8 +125,6 @@ namespace EnvDTE
 
     public class OutputWindowPane
     {
-        public OutputWindowPane(string name) { Name = name; }
-        public string Name { get; private set; }
         public void OutputString(string Text) { Console.Write(Text); }
         /// <summary>The stand-in has one console, which is always shown.</summary>
         public void Activate() { }
@@ -136,7 +132,7 @@ namespace EnvDTE
 
     public class OutputWindowPanes
     {
-        public OutputWindowPane Add(string Name) { return new OutputWindowPane(Name); }
+        public OutputWindowPane Add(string Name) { return new OutputWindowPane(); }
     }
 
     public class OutputWindow
@@ -297,14 +293,9 @@ namespace EnvDTE
         /// <summary>Past the last line, the point stops at the end of the document.</summary>
         public void LineDown(int Count)
         {
-            Line = Math.Min(Line + Count, m_Text.Lines.Count + 1);
-            if (Line > m_Text.Lines.Count)
-            {
-                Line = m_Text.Lines.Count;
-                LineCharOffset = LineLength + 1;
-            }
-            else
-                LineCharOffset = Math.Min(LineCharOffset, LineLength + 1);
+            bool past = Line + Count > m_Text.Lines.Count;
+            Line = Math.Min(Line + Count, m_Text.Lines.Count);
+            LineCharOffset = past ? LineLength + 1 : Math.Min(LineCharOffset, LineLength + 1);
         }
 
         public void MoveToLineAndOffset(int Line, int Offset)
