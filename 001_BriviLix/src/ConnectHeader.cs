@@ -763,9 +763,9 @@ namespace BriviLix
 							if (stop == -1)
 								break;
 							string sentence = work.Substring(start, stop - start);
-							// line, start and stop are passed by reference so that a replacement
-							// can update the copy of the line and the end offset. A return of -1
-							// means the user cancelled.
+							// line is passed by reference so that a replacement can update the
+							// copy of the line; stop stays the closing quote's offset in work. A
+							// return of -1 means the user cancelled.
 							int replaced = CheckSentence(sentence, textDoc, ref line, ref start, ref stop, ep, delimiters, ignoreList);
 							if (replaced == -1)
 							{
@@ -914,11 +914,6 @@ namespace BriviLix
 						replaced++;
 						line = line.Remove(position, word.Length);
 						line = line.Insert(position, replacement);
-						// nStop moves by the change in length. For example, replacing "teh" (3)
-						// with "the" (3) leaves it as is, and replacing "recieve" (7) with
-						// "receive" (7) does too, while "wrod" with "word" is also 0. A
-						// 2-character word replaced by a 5-character one moves nStop by +3.
-						nStop = nStop + replacement.Length - word.Length;
 						// The editor text is replaced at wordPoint so that it matches the edited
 						// copy of the line.
 						wordPoint.Delete(word.Length);
