@@ -14,13 +14,13 @@ namespace BriviLix.Tests
         {
             using (Host host = new Host(office))
             {
-                host.Open("a.cpp", "x = \"Helo\"\nf(\"Frend\",\"wrld\");\n");
-                host.Run("CheckSpelling", Host.Press("ReplaceButton", "Hello"), Host.Press("ReplaceButton", "Friends"));
-                Assert.Equal(new[] { "Helo", "Frend", "wrld" }, host.Asked);
-                Assert.Equal("x = \"Hello\"\nf(\"Friends\",\"wrld\");\n", host.Saved("a.cpp"));
+                host.Open("a.cpp", "x = \"Helo\"\nf(\"Frend\",\"wrld\");\ng(\"Freindly\",\"Titlle\");\n");
+                host.Run("CheckSpelling", Host.Press("ReplaceButton", "Hello"), Host.Press("ReplaceButton", "Friends"), Host.Press("IgnoreButton"), Host.Press("ReplaceButton", "Fr"), Host.Press("ReplaceButton", "Title"));
+                Assert.Equal(new[] { "Helo", "Frend", "wrld", "Freindly", "Titlle" }, host.Asked);
+                Assert.Equal("x = \"Hello\"\nf(\"Friends\",\"wrld\");\ng(\"Fr\",\"Title\");\n", host.Saved("a.cpp"));
                 Assert.Contains("Successfully created " + checker + ".", host.Output);
                 Assert.Contains(Path.Combine(host.Folder, "a.cpp") + "(1,5): Replace 'Helo' with 'Hello'", host.Output);
-                Assert.Contains("Spell check complete, 2 words replaced.", host.Output);
+                Assert.Contains("Spell check complete, 4 words replaced.", host.Output);
             }
         }
 

@@ -764,8 +764,11 @@ namespace BriviLix
 								break;
 							string sentence = work.Substring(start, stop - start);
 							// line is passed by reference so that a replacement can update the
-							// copy of the line; stop stays the closing quote's offset in work. A
-							// return of -1 means the user cancelled.
+							// copy of the line; stop stays the closing quote's offset in work,
+							// while start is moved to the string's offset in line, which earlier
+							// replacements on this line have lengthened or shortened. A return of
+							// -1 means the user cancelled.
+							start += line.Length - work.Length;
 							int replaced = CheckSentence(sentence, textDoc, ref line, ref start, ref stop, ep, delimiters, ignoreList);
 							if (replaced == -1)
 							{
