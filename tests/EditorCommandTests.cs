@@ -113,6 +113,13 @@ namespace BriviLix.Tests
                 Assert.Equal("algorithm\nif a\nb = 1;\nendif\n", File.ReadAllText(path + ".bak"));
                 Assert.Contains("CAMEL Format: Complete.", host.Output);
 
+                // A backup that cannot be made leaves the source as it is.
+                path = host.Open("h.cml", "if a\nb\n").FullName;
+                Directory.CreateDirectory(path + ".bak/x");
+                host.Run("FormatCML");
+                Host.WaitFor(() => host.Dte.ActiveDocument.FullName == path);
+                Assert.Equal("if a\nb\n", File.ReadAllText(path));
+
                 host.Open("a.txt", "");
                 Assert.Equal((vsCommandStatus)0, host.Status("FormatCML") & Enabled);
             }

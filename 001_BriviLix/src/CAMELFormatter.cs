@@ -513,7 +513,8 @@ namespace BriviLix
             catch (Exception)
             {
                 Output.OutputString("CAMEL Format: Unable to backup source file.");
-                // next step will really die with a better message...
+                // Without a backup the source is kept as it is.
+                return false;
             }
 
             try
