@@ -21,6 +21,12 @@ namespace BriviLix.Tests
                 Assert.Contains("Successfully created " + checker + ".", host.Output);
                 Assert.Contains(Path.Combine(host.Folder, "a.cpp") + "(1,5): Replace 'Helo' with 'Hello'", host.Output);
                 Assert.Contains("Spell check complete, 4 words replaced.", host.Output);
+
+                // A word is replaced where it stands, not in a tag, an earlier word or a shorter
+                // replacement; tbody is no body tag.
+                host.Open("b.html", "<body><tbody><a title=\"wrld\">xwrld wrld wrld</a>\n");
+                host.Run("CheckSpelling", Host.Press("IgnoreButton"), Host.Press("ReplaceButton", "w"), Host.Press("ReplaceButton", "world"));
+                Assert.Equal("<body><tbody><a title=\"wrld\">xwrld w world</a>\n", host.Saved("b.html"));
             }
         }
 

@@ -818,10 +818,12 @@ namespace BriviLix
 						}
 
 						int tagStart = line.IndexOf('<', textStart);
-						string text = "";
+						// Tags and the text before textStart are blanked, not dropped, so that text
+						// keeps the line's offsets and a word is found where it stands in the line.
+						string text = new string(' ', textStart);
 						if (tagStart == -1)
 						{
-							text = line.Substring(textStart);
+							text += line.Substring(textStart);
 						}
 						else
 						{
@@ -837,17 +839,17 @@ namespace BriviLix
 									break;
 								string tag = line.Substring(tagStart + 1, tagEnd - (tagStart + 1));
 								tag = tag.ToLower();
-								// Any tag containing "body" flips inBody, so both the opening and
-								// the closing body tags toggle it. Only text between them is
-								// checked.
-								if (tag.IndexOf("body") > -1)
+								// A tag named body, opening or closing, flips inBody, so only
+								// text between them is checked. Other tags, such as tbody, do not.
+								if (tag.TrimStart('/').Split(' ', '\t')[0] == "body")
 									inBody = !inBody;
+								text += new string(' ', tagEnd - tagStart);
 								tagStart = line.IndexOf('<', tagEnd + 1);
 							}
 							// tagEnd is -1 when the last '<' on the line has no matching '>'. In
 							// that case the tag continues onto the next line.
 							if (tagEnd > 0)
-								text += line.Substring(tagEnd + 1);
+								text += line.Substring(tagEnd);
 							else
 								inTag = true;
 						}
@@ -888,9 +890,8 @@ namespace BriviLix
 				// so its entries must be stored in lower case to match.
 				if (!IgnoreList.Contains(word.ToLower()) && word.Length > 1)
 				{
-					// The word is located in the current copy of the line, starting from the
-					// string's start offset. If the word is not found, position is -1 and the move
-					// below throws, so the selection is left on the line's current point.
+					// The word is located in the current copy of the line at nStart, which
+					// follows the tokens through the sentence from the string's start offset.
 					int position = line.IndexOf(word, nStart);
 					EditPoint wordPoint = ep.CreateEditPoint();
 					try
@@ -921,8 +922,11 @@ namespace BriviLix
 						// copy of the line.
 						wordPoint.Delete(word.Length);
 						wordPoint.Insert(replacement);
+						nStart += replacement.Length - word.Length;
 					}
 				}
+				// Each token is followed by one delimiter, so nStart moves to the next token.
+				nStart += word.Length + 1;
 			}
 			return replaced;
 		}
