@@ -31,7 +31,10 @@ namespace BriviLix
         private void SuggestionsListBox_SelectedIndexChanged(object sender, System.EventArgs e)
         {
             // The returned correction is whatever the editable box holds when the dialog closes.
-            // Picking a suggestion only pre-fills it.
+            // Picking a suggestion only pre-fills it. Clearing the list for a later word fires this
+            // with no item selected, which leaves the box as it is.
+            if (SuggestionsListBox.SelectedItem == null)
+                return;
             Word.Text = SuggestionsListBox.SelectedItem.ToString();
 
             ReplaceButton.Enabled = true;
@@ -113,6 +116,7 @@ namespace BriviLix
                 Rectangle rect2 = new Rectangle(0, 0, Width, Height);
                 rect2.X = (int)rk.GetValue("spldlgposx");
                 rect2.Y = (int)rk.GetValue("spldlgposy");
+                rk.Close();
                 Screen scrn = Screen.FromRectangle(rect2);
                 if (rect2.IntersectsWith(scrn.WorkingArea))
                 {
@@ -135,11 +139,10 @@ namespace BriviLix
             {
                 // CreateSubKey also opens an existing key, so this works on first and later runs
                 // alike.
-                RegistryKey rk = Registry.CurrentUser.OpenSubKey("Software", true);
-                rk = rk.CreateSubKey("Gallalio Enterprises");
-                rk = rk.CreateSubKey("BriviLix");
+                RegistryKey rk = Registry.CurrentUser.CreateSubKey("Software\\Gallalio Enterprises\\BriviLix");
                 rk.SetValue("spldlgposx", Left);
                 rk.SetValue("spldlgposy", Top);
+                rk.Close();
             }
             catch (Exception)
             {
