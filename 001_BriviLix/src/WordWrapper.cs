@@ -44,6 +44,7 @@ namespace BriviLix
                 if (null != regKey)
                 {
                     path = regKey.GetValue("Path", "").ToString();
+                    regKey.Close();
                     // A key whose Path is empty or points to a missing folder does not count as an
                     // install.
                     if (0 < path.Length && System.IO.Directory.Exists(path))
@@ -63,6 +64,7 @@ namespace BriviLix
                 if (null != regKey)
                 {
                     path = regKey.GetValue("Path", "").ToString();
+                    regKey.Close();
                     if (0 < path.Length && System.IO.Directory.Exists(path))
                     {
                         strDLLPath = "\\Office11";
