@@ -499,12 +499,12 @@ namespace BriviLix
 					doc.Close(vsSaveChanges.vsSaveChangesPrompt);
 					if (doc.Saved)
 					{
-						// Formatting runs on a separate thread. m_CAMELFilename is shared with
-						// that thread, so another FormatCML started before this one finishes would
-						// overwrite it.
-						m_WorkerThread = new System.Threading.Thread(new System.Threading.ThreadStart(WorkerThreadFunction));
+						// Formatting runs on a separate thread. It is handed its own copy of the
+						// name, so another FormatCML started before this one finishes does not
+						// change the file that this thread formats and reopens.
+						m_WorkerThread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(WorkerThreadFunction));
 						m_WorkerThread.Name = "CAMEL Formatter Thread";
-						m_WorkerThread.Start();
+						m_WorkerThread.Start(m_CAMELFilename);
 					}
 				}
 			}
@@ -531,17 +531,17 @@ namespace BriviLix
 			}
 		}
 
-		private void WorkerThreadFunction()
+		private void WorkerThreadFunction(object filename)
 		{
 			m_Output.OutputString("Starting Formatter Thread\n");
 			CAMELFormatter formatter = new CAMELFormatter();
-			formatter.FormatCAMELFile(m_CAMELFilename, m_Output);
+			formatter.FormatCAMELFile((string)filename, m_Output);
 			Window window = null;
 			try
 			{
 				// The file is reopened only after FormatCAMELFile returns, so the editor shows the
 				// formatted content.
-				window = _applicationObject.OpenFile(null, m_CAMELFilename);
+				window = _applicationObject.OpenFile(null, (string)filename);
 				window.Activate();
 			}
 			catch (Exception ex)
