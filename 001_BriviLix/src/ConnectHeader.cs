@@ -890,9 +890,9 @@ namespace BriviLix
 				// so its entries must be stored in lower case to match.
 				if (!IgnoreList.Contains(word.ToLower()) && word.Length > 1)
 				{
-					// The word is located in the current copy of the line at nStart, which
-					// follows the tokens through the sentence from the string's start offset.
-					int position = line.IndexOf(word, nStart);
+					// The word stands in the current copy of the line at nStart, which follows
+					// the tokens through the sentence from the string's start offset.
+					int position = nStart;
 					EditPoint wordPoint = ep.CreateEditPoint();
 					try
 					{
