@@ -17,7 +17,7 @@ namespace BriviLix
 			m_Output = _applicationObject.ToolWindows.OutputWindow.OutputWindowPanes.Add("BriviLix");
 			// The events object is kept in a field so that its handler stays hooked.
 			m_DocEvents = _applicationObject.Events.DocumentEvents;
-			m_DocEvents.DocumentOpened += new _dispDocumentEvents_DocumentOpenedEventHandler(dDocumentOpened);
+			m_DocEvents.DocumentOpened += new _dispDocumentEvents_DocumentOpenedEventHandler(DocumentOpened);
 
 			// Commands are registered once, when the host sets up the add-in's user interface.
 			// Their full names are then "BriviLix.Connect.<name>", as QueryStatus and Exec expect.

@@ -155,7 +155,7 @@ namespace BriviLix
 			}
 		}
 
-		public void dDocumentOpened(Document d)
+		public void DocumentOpened(Document d)
 		{
 			try
 			{
@@ -199,8 +199,7 @@ namespace BriviLix
 				// window is a document window. Any failure is treated as having no document.
 				if (window != null && window.Kind != null && window.Kind.ToLower() == "document")
 				{
-					Document doc = _applicationObject.ActiveDocument;
-					return doc;
+					return _applicationObject.ActiveDocument;
 				}
 			}
 			catch (Exception)
