@@ -82,15 +82,15 @@ namespace BriviLix
                         object MissingValue = System.Reflection.Missing.Value;
                         // The custom dictionary goes in the custom-dictionary argument so its
                         // words count as correct.
-                        object MissCurLng = m_Dictionary;
-                        bool IsCorrect = m_objWord.CheckSpelling(word, ref MissCurLng, ref MissingValue, ref MissingValue,
+                        object customDictionary = m_Dictionary;
+                        bool IsCorrect = m_objWord.CheckSpelling(word, ref customDictionary, ref MissingValue, ref MissingValue,
                                                                  ref MissingValue, ref MissingValue, ref MissingValue,
                                                                  ref MissingValue, ref MissingValue, ref MissingValue,
                                                                  ref MissingValue, ref MissingValue, ref MissingValue);
 
                         if (IsCorrect == false)
                         {
-                            SpellingSuggestions spelling_suggestions = m_objWord.GetSpellingSuggestions(word, ref MissCurLng,
+                            SpellingSuggestions spelling_suggestions = m_objWord.GetSpellingSuggestions(word, ref customDictionary,
                                                                                                         ref MissingValue, ref MissingValue,
                                                                                                         ref MissingValue, ref MissingValue,
                                                                                                         ref MissingValue, ref MissingValue,

@@ -80,14 +80,13 @@ namespace BriviLix
             {
                 try
                 {
-                    string testName = strNSPace + "." + strClassName;
-                    string dllPath = string.Format(@"{0}{1}\{2}.dll", System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), strDLLPath, testName);
+                    string typeName = strNSPace + "." + strClassName;
+                    string dllPath = string.Format(@"{0}{1}\{2}.dll", System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), strDLLPath, typeName);
                     System.Reflection.Assembly asm = System.Reflection.Assembly.LoadFrom(dllPath);
-                    System.Type wordWrapper = asm.GetType(strNSPace + "." + strClassName);
+                    System.Type wordWrapper = asm.GetType(typeName);
                     // A missing type or a type not derived from WordWrapper throws here; the catch
                     // below turns that into null.
-                    WordWrapper ww = (WordWrapper)asm.CreateInstance(wordWrapper.FullName);
-                    return ww;
+                    return (WordWrapper)asm.CreateInstance(wordWrapper.FullName);
                 }
                 catch (System.Exception)
                 {
@@ -187,15 +186,15 @@ namespace BriviLix
                 try
                 {
                     // Passing the custom dictionary makes words added earlier count as correct.
-                    object objTemp = m_Dictionary;
-                    bool bIsCorrect = m_objWord.CheckSpelling(word, ref objTemp, ref objOpt,
+                    object customDictionary = m_Dictionary;
+                    bool bIsCorrect = m_objWord.CheckSpelling(word, ref customDictionary, ref objOpt,
                         ref objOpt, ref objOpt, ref objOpt, ref objOpt,
                         ref objOpt, ref objOpt, ref objOpt, ref objOpt,
                         ref objOpt, ref objOpt);
 
                     if (!bIsCorrect)
                     {
-                        Word.SpellingSuggestions ss = m_objWord.GetSpellingSuggestions(word, ref objTemp,
+                        Word.SpellingSuggestions ss = m_objWord.GetSpellingSuggestions(word, ref customDictionary,
                             ref objOpt, ref objOpt, ref objOpt, ref objOpt, ref objOpt, ref objOpt,
                             ref objOpt, ref objOpt, ref objOpt, ref objOpt, ref objOpt, ref objOpt);
                         StringCollection peSpellingSuggestionWords = new StringCollection();
